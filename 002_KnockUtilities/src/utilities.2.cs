@@ -18,6 +18,17 @@ namespace KnockUtilities
 		/// </summary>
 		private static bool restoreDefault=false;
 		private static bool fixErrors=false;
+		private string myDataPath;
+		private string targetDataBaseFile="knockitV2.mdb";
+		private string sourceDataBaseFile="";
+		private string myFileName="";
+		private bool restoreDataBaseFlag=false;
+		private bool cancelFlag=false;
+		private bool autoRestoreFlag=false;
+		private StatusForm myStatus;
+		private int restoreBarMax=100;
+		private int restoreBarMin=0;
+		private int myColumnCount;
 		#endregion
 		#region checkTables
 		/// <summary>
@@ -671,6 +682,57 @@ namespace KnockUtilities
 		private void utilities_Load_1(object sender, System.EventArgs e)
 		{
 			browseButton.Select();
+		}
+
+		/// <summary>
+		/// The start switches run once the form is shown, since repairButton.PerformClick does
+		/// nothing before.
+		/// </summary>
+		private void utilities_Shown(object sender, System.EventArgs e)
+		{
+			if(restoreDefault)
+			{
+				autoRestore();
+			}
+			else if(fixErrors)
+			{
+				fixDbErrors();
+			}
+		}
+
+		/// <summary>
+		/// Renames each file in the message folders whose name holds a character that a Windows
+		/// file name can't hold, putting '_' in its place, and lists what it renamed.
+		/// </summary>
+		private void checkInvalidFileNames()
+		{
+			string myDir=myDataPath.Replace("Data","Messages");
+			char[] invalidChars=new char[]{'\\','/',':','*','?','"','<','>','|'};
+			int renamedCount=0;
+			statusBox.Text="Checking file names";
+			foreach(string folderName in new string[]{"Relay","Retry"})
+			{
+				DirectoryInfo myInfo=new DirectoryInfo(myDir+folderName);
+				if(!myInfo.Exists)
+				{
+					continue;
+				}
+				foreach(FileInfo myFile in myInfo.GetFiles())
+				{
+					string newName=myFile.Name;
+					foreach(char invalidChar in invalidChars)
+					{
+						newName=newName.Replace(invalidChar,'_');
+					}
+					if(newName!=myFile.Name)
+					{
+						statusBox.Text+="\r\n"+myFile.Name+" renamed to "+newName;
+						myFile.MoveTo(Path.Combine(myInfo.FullName,newName));
+						renamedCount++;
+					}
+				}
+			}
+			statusBox.Text+="\r\n"+renamedCount+" file names fixed";
 		}
 
 
