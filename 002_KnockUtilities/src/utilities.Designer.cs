@@ -84,7 +84,7 @@ namespace KnockUtilities
 			browseButton = newButton("&Browse",12,new EventHandler(browseButton_Click));
 			restoreButton = newButton("&Restore",96,new EventHandler(restoreButton_Click));
 			repairButton = newButton("Re&pair",180,new EventHandler(fixButton_Click));
-			checkFileNameButton = newButton(""&Check File Names"File Names",264,new EventHandler(checkFileNameButton_Click));
+			checkFileNameButton = newButton("&File Names",264,new EventHandler(checkFileNameButton_Click));
 			exitButton = newButton("E&xit",348,new EventHandler(exitButton_Click));
 			helpMenuItem = new MenuItem("&Help",new EventHandler(helpMenuItem_Click));
 			mainMenu = new MainMenu(new MenuItem[]{helpMenuItem});
