@@ -71,12 +71,19 @@ public static class TestSupport
 
 	public static T Get<T>(object target, string name)
 	{
-		return (T)target.GetType().GetField(name,BindingFlags.NonPublic|BindingFlags.Instance|BindingFlags.Static).GetValue(target);
+		return (T)Field(target,name).GetValue(target);
 	}
 
+	/// <summary>Sets a field of the target, or a static field where the target is a Type.</summary>
 	public static void Set(object target, string name, object value)
 	{
-		target.GetType().GetField(name,BindingFlags.NonPublic|BindingFlags.Instance|BindingFlags.Static).SetValue(target,value);
+		Field(target,name).SetValue(target is Type ? null : target,value);
+	}
+
+	static FieldInfo Field(object target, string name)
+	{
+		Type type = target as Type ?? target.GetType();
+		return type.GetField(name,BindingFlags.NonPublic|BindingFlags.Instance|BindingFlags.Static);
 	}
 
 	public static object Call(object target, string name, params object[] args)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using KnockUtilities;
 using Xunit;
@@ -38,5 +39,178 @@ public class UtilitiesTests
 		Assert.Equal(new DateTime(2026,3,4),TestSupport.Query(live,"SELECT created FROM secretTable")[0][0]);
 		Assert.Equal("pop.example",TestSupport.Query(live,"SELECT popServer FROM settings WHERE ID=1")[0][0]);
 		Assert.Empty(Directory.GetFiles(data+"../Messages/Relay"));
+	}
+
+	/// <summary>A backup made from the template; in the older layout its address table has no ID, returnPath or ipAddresses.</summary>
+	static void MakeBackup(string data, string file, bool olderLayout)
+	{
+		File.Copy(data+"template.mdb",file);
+		if(olderLayout)
+		{
+			TestSupport.Execute(file,"DROP TABLE addressStatus; CREATE TABLE addressStatus (emailAddress VARCHAR(150), emailName VARCHAR(64), name VARCHAR(50), server VARCHAR(64), subject VARCHAR(245), knockDelete VARCHAR(50), numMessagesReceived INT, status INT, firstReceivedDate DATETIME, lastReceivedDate DATETIME, lastServer VARCHAR(64))");
+		}
+		TestSupport.Execute(file,"INSERT INTO addressStatus (emailAddress,emailName,status) VALUES ('new@b.example','New',100), ('old@b.example','Changed',100), ('noname@b.example',NULL,100)");
+		TestSupport.Execute(file,"INSERT INTO serversTable VALUES ('mail.example','closed',0)");
+		TestSupport.Execute(file,"INSERT INTO secretTable VALUES ('word',5,9,'2026-05-06 00:00:00',0)");
+		TestSupport.Execute(file,"UPDATE settings SET popServer='pop.backup', popPort=995");
+	}
+
+	/// <summary>The live database before a restore: one address the backup also holds, one server and one secret it overwrites.</summary>
+	static string LiveBeforeRestore()
+	{
+		string data = TestSupport.NewInstall();
+		TestSupport.Execute(data+"knockitV2.mdb","INSERT INTO addressStatus (emailAddress,emailName,status) VALUES ('old@b.example','Kept',200)");
+		TestSupport.Execute(data+"knockitV2.mdb","INSERT INTO serversTable VALUES ('mail.example','open',1)");
+		TestSupport.Execute(data+"knockitV2.mdb","INSERT INTO secretTable VALUES ('word',1,1,'2026-01-01',1)");
+		return data;
+	}
+
+	static void AssertRestored(string data, List<string> messages)
+	{
+		string live = data+"knockitV2.mdb";
+		List<object[]> rows = TestSupport.Query(live,"SELECT emailAddress,emailName,ipAddresses,returnPath FROM addressStatus ORDER BY emailAddress");
+		Assert.Equal(2,rows.Count);
+		Assert.Equal(new object[]{"new@b.example","New","none","none"},rows[0]);
+		Assert.Equal(new object[]{"old@b.example","Kept","none","none"},rows[1]);
+		Assert.Equal(new object[]{"closed",false},TestSupport.Query(live,"SELECT status,listServ FROM serversTable")[0]);
+		Assert.Equal(new object[]{5,9},TestSupport.Query(live,"SELECT count,days FROM secretTable")[0]);
+		Assert.Equal(new object[]{"pop.backup",995},TestSupport.Query(live,"SELECT popServer,popPort FROM settings")[0]);
+		Assert.True(File.Exists(data+"knockitV2-1.mdb"));
+		Assert.Contains("Done Verifying Database you may now exit",messages);
+	}
+
+	[Fact]
+	public void RestoreFromAChosenBackupMergesItThenRepairs()
+	{
+		string data = LiveBeforeRestore();
+		string backup = data+"chosen.mdb";
+		MakeBackup(data,backup,true);
+		List<string> messages = new List<string>();
+		utilities form = new utilities();
+		using(Timer closer = TestSupport.CloseMessageBoxes(messages))
+		{
+			form.Show();
+			// What Browse sets when a file is chosen in its dialog.
+			TestSupport.Set(form,"myFileName",backup);
+			TestSupport.Set(form,"sourceDataBaseFile",backup);
+			TestSupport.Get<Button>(form,"restoreButton").PerformClick();
+			form.Close();
+		}
+		Assert.Contains("DataBase Restore Complete",messages);
+		AssertRestored(data,messages);
+	}
+
+	[Theory]
+	[InlineData("restoreDefault")]
+	[InlineData("fixErrors")]
+	public void StartSwitchesRunFromMain(string startSwitch)
+	{
+		string data = LiveBeforeRestore();
+		MakeBackup(data,data+"knockitV2Bak.mdb",false);
+		File.WriteAllText(data+"../Messages/Retry/mail.eml","x");
+		List<string> messages = new List<string>();
+		using(Timer closer = TestSupport.CloseMessageBoxes(messages))
+		using(Timer exit = new Timer())
+		{
+			exit.Interval = 200;
+			exit.Tick += delegate
+			{
+				if(messages.Contains("Done Verifying Database you may now exit"))
+				{
+					foreach(Form form in new List<Form>(TestSupport.GetOpenForms()))
+					{
+						form.Close();
+					}
+				}
+			};
+			exit.Start();
+			typeof(utilities).GetMethod("Main",System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Static).Invoke(null,new object[]{new string[]{startSwitch}});
+			TestSupport.Set(typeof(utilities),"fixErrors",false);
+		}
+		Assert.Empty(Directory.GetFiles(data+"../Messages/Retry"));
+		if(startSwitch=="restoreDefault")
+		{
+			Assert.DoesNotContain("DataBase Restore Complete",messages);
+			AssertRestored(data,messages);
+		}
+		else
+		{
+			Assert.Equal("Kept",TestSupport.Query(data+"knockitV2-1.mdb","SELECT emailName FROM addressStatus")[0][0]);
+			Assert.Contains("Done Verifying Database you may now exit",messages);
+		}
+	}
+
+	[Fact]
+	public void CheckFileNamesRenamesWhatWindowsCanNotHold()
+	{
+		string data = TestSupport.NewInstall();
+		File.WriteAllText(data+"../Messages/Relay/a:b*c.eml","x");
+		File.WriteAllText(data+"../Messages/Retry/d?e.eml","x");
+		File.WriteAllText(data+"../Messages/Retry/good.eml","x");
+		utilities form = new utilities();
+		form.Show();
+		TestSupport.Get<Button>(form,"checkFileNameButton").PerformClick();
+		string status = TestSupport.Get<TextBox>(form,"statusBox").Text;
+		form.Close();
+		Assert.True(File.Exists(data+"../Messages/Relay/a_b_c.eml"));
+		Assert.Equal(new string[]{"d_e.eml","good.eml"},Array.ConvertAll(Directory.GetFiles(data+"../Messages/Retry"),Path.GetFileName).OrderBy(n => n).ToArray());
+		Assert.Contains("2 file names fixed",status);
+	}
+
+	[Fact]
+	public void HelpReachesProcessStartAndExitCloses()
+	{
+		TestSupport.NewInstall();
+		utilities form = new utilities();
+		form.Show();
+		Exception thrown = Assert.ThrowsAny<Exception>(() => TestSupport.Call(form,"helpMenuItem_Click",null,EventArgs.Empty));
+		// No help viewer can be reached here: the failure is Process.Start's own.
+		Assert.IsType<System.ComponentModel.Win32Exception>(thrown.InnerException);
+		TestSupport.Get<Button>(form,"exitButton").PerformClick();
+		Assert.True(form.IsDisposed);
+	}
+
+	[Fact]
+	public void CheckStringTrimsCutsAndStripsQuotes()
+	{
+		utilities form = NewForm();
+		Assert.Equal("none",TestSupport.Call(form,"checkString",null,10));
+		Assert.Equal("none",TestSupport.Call(form,"checkString","   ",10));
+		Assert.Equal("ab",TestSupport.Call(form,"checkString","ab \"c",3));
+		Assert.Equal("",TestSupport.Call(form,"checkString","\"\"",10));
+		Assert.Equal(new DateTime(2026,3,4),TestSupport.Call(form,"checkDate",new DateTime(2026,3,4,14,30,0)));
+	}
+
+	[Fact]
+	public void CheckIpAddressesDropsShortAndRepeatedEntries()
+	{
+		utilities form = NewForm();
+		string result = (string)TestSupport.Call(form,"checkIpAddresses","192.168.1.10 short 192.168.1.10  10.20.30.40");
+		Assert.Equal(new string[]{"10.20.30.40","192.168.1.10"},result.Split(' ').OrderBy(a => a).ToArray());
+		Assert.Equal("none",TestSupport.Call(form,"checkIpAddresses",""));
+		Assert.Equal("none",TestSupport.Call(form,"checkIpAddresses","1.2.3.4 5.6.7.8"));
+	}
+
+	[Fact]
+	public void GetFileNameCountsUpThenReusesTheOldestOfFive()
+	{
+		string data = TestSupport.NewInstall();
+		utilities form = new utilities();
+		Assert.Equal(data+"knockitV2-1.mdb",TestSupport.Call(form,"getFileName"));
+		for(int i=1;i<=5;i++)
+		{
+			File.WriteAllText(data+"knockitV2-"+i+".mdb","");
+			File.SetLastWriteTime(data+"knockitV2-"+i+".mdb",DateTime.Now.AddDays(i==3 ? -9 : -i));
+		}
+		string[] listed = Array.ConvertAll(new DirectoryInfo(data).GetFiles("knockitV2-*.mdb"),f => f.Name);
+		Assert.Equal(data+"knockitV2-"+(Array.IndexOf(listed,"knockitV2-3.mdb")+1)+".mdb",TestSupport.Call(form,"getFileName"));
+		File.Delete(data+"knockitV2-5.mdb");
+		Assert.Equal(data+"knockitV2-5.mdb",TestSupport.Call(form,"getFileName"));
+	}
+
+	static utilities NewForm()
+	{
+		TestSupport.NewInstall();
+		return new utilities();
 	}
 }
