@@ -177,8 +177,13 @@ namespace System.Data.OleDb
 			DataAdapter = adapter;
 		}
 
+		/// <summary>
+		/// A parameter is reused when the commands are built again, so its type is set anew from
+		/// the column it stands for.
+		/// </summary>
 		protected override void ApplyParameterInfo(DbParameter parameter, DataRow row, StatementType statementType, bool whereClause)
 		{
+			parameter.DbType = (DbType)(int)row[SchemaTableColumn.ProviderType];
 		}
 
 		protected override string GetParameterName(int parameterOrdinal)

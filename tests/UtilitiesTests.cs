@@ -90,6 +90,8 @@ public class UtilitiesTests
 		using(Timer closer = TestSupport.CloseMessageBoxes(messages))
 		{
 			form.Show();
+			// A repair first, so that the restore runs on commands that the adapters have built before.
+			TestSupport.Get<Button>(form,"repairButton").PerformClick();
 			// What Browse sets when a file is chosen in its dialog.
 			TestSupport.Set(form,"myFileName",backup);
 			TestSupport.Set(form,"sourceDataBaseFile",backup);
