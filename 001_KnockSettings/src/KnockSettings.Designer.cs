@@ -182,10 +182,7 @@ namespace KnockSettings
 			newLabel(parent,label,10,top,120);
 			TextBox box = new TextBox();
 			box.SetBounds(136,top,296,22);
-			if(changed!=null)
-			{
-				box.TextChanged += changed;
-			}
+			box.TextChanged += changed;
 			parent.Controls.Add(box);
 			return box;
 		}
@@ -195,10 +192,7 @@ namespace KnockSettings
 			CheckBox check = new CheckBox();
 			check.Text = text;
 			check.SetBounds(left,top,text.Length>12 ? 300 : 130,22);
-			if(changed!=null)
-			{
-				check.CheckedChanged += changed;
-			}
+			check.CheckedChanged += changed;
 			parent.Controls.Add(check);
 			return check;
 		}
@@ -208,10 +202,7 @@ namespace KnockSettings
 			RadioButton radio = new RadioButton();
 			radio.Text = text;
 			radio.SetBounds(left,20,120,22);
-			if(changed!=null)
-			{
-				radio.CheckedChanged += changed;
-			}
+			radio.CheckedChanged += changed;
 			parent.Controls.Add(radio);
 			return radio;
 		}
@@ -223,10 +214,7 @@ namespace KnockSettings
 			upDown.Minimum = minimum;
 			upDown.Maximum = maximum;
 			upDown.SetBounds(left+138,top,68,22);
-			if(changed!=null)
-			{
-				upDown.ValueChanged += changed;
-			}
+			upDown.ValueChanged += changed;
 			parent.Controls.Add(upDown);
 			return upDown;
 		}
