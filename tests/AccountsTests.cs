@@ -19,10 +19,6 @@ public class AccountsTests
 	static string NewInstall()
 	{
 		string data = TestSupport.NewInstall();
-		foreach(string name in new string[]{"myXMLSettings.xsd","myXMLSettings.xml"})
-		{
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,name),data+name);
-		}
 		Registry.LocalMachine.DeleteSubKeyTree(AccountsKey,false);
 		return data;
 	}

@@ -8,17 +8,6 @@ using SettingsForm = KnockSettings.KnockSettings;
 
 public class SettingsTests
 {
-	/// <summary>An install folder whose Data/ also holds the shipped XML settings; returns the data path.</summary>
-	static string NewInstall()
-	{
-		string data = TestSupport.NewInstall();
-		foreach(string name in new string[]{"myXMLSettings.xsd","myXMLSettings.xml"})
-		{
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,name),data+name);
-		}
-		return data;
-	}
-
 	/// <summary>Opens the window with a listener that records each event, as Main does.</summary>
 	static SettingsForm Open(List<string> events)
 	{
@@ -43,7 +32,7 @@ public class SettingsTests
 	[Fact]
 	public void OpenShowsTheSettingsRowAndTheXmlSettings()
 	{
-		string data = NewInstall();
+		string data = TestSupport.NewInstall();
 		TestSupport.Execute(data+"knockitV2.mdb","UPDATE settings SET userName='me',password='pw',popServer='pop.example',pendingEmailDays=12,sendEmailRecievedMessage=0,sendKnockItTagLine=0");
 		List<string> messages = new List<string>();
 		using(Timer closer = TestSupport.CloseMessageBoxes(messages))
@@ -66,7 +55,7 @@ public class SettingsTests
 	[Fact]
 	public void SaveWritesBothStoresTellsListenersAndReportsNoChanges()
 	{
-		string data = NewInstall();
+		string data = TestSupport.NewInstall();
 		List<string> messages = new List<string>();
 		List<string> events = new List<string>();
 		using(Timer closer = TestSupport.CloseMessageBoxes(messages))
@@ -90,7 +79,7 @@ public class SettingsTests
 	[Fact]
 	public void ResetShowsTheStoredValuesAgain()
 	{
-		NewInstall();
+		TestSupport.NewInstall();
 		List<string> messages = new List<string>();
 		using(Timer closer = TestSupport.CloseMessageBoxes(messages))
 		{
@@ -110,7 +99,7 @@ public class SettingsTests
 	[Fact]
 	public void ExitAndCloseAskToSaveAndSendCommandZero()
 	{
-		string data = NewInstall();
+		string data = TestSupport.NewInstall();
 		List<string> messages = new List<string>();
 		List<string> events = new List<string>();
 		using(Timer closer = TestSupport.CloseMessageBoxes(messages,DialogResult.Yes))
@@ -139,7 +128,7 @@ public class SettingsTests
 	[Fact]
 	public void LoginBoxEnablesTheCredentialsAndNoLoginClearsThem()
 	{
-		NewInstall();
+		TestSupport.NewInstall();
 		using(Timer closer = TestSupport.CloseMessageBoxes(new List<string>(),DialogResult.No))
 		{
 			SettingsForm form = Open(new List<string>());
@@ -161,7 +150,7 @@ public class SettingsTests
 	[Fact]
 	public void ResponseModesFollowThePendingDaysAndTheReplies()
 	{
-		NewInstall();
+		TestSupport.NewInstall();
 		List<string> messages = new List<string>();
 		using(Timer closer = TestSupport.CloseMessageBoxes(messages,DialogResult.No))
 		{
@@ -192,7 +181,7 @@ public class SettingsTests
 	[Fact]
 	public void DisplayAllChecksEveryBoxAndClearingOneClearsIt()
 	{
-		NewInstall();
+		TestSupport.NewInstall();
 		using(Timer closer = TestSupport.CloseMessageBoxes(new List<string>(),DialogResult.No))
 		{
 			SettingsForm form = Open(new List<string>());
@@ -215,7 +204,7 @@ public class SettingsTests
 	[Fact]
 	public void KnockFilerReadsWritesAndCreatesSettings()
 	{
-		NewInstall();
+		TestSupport.NewInstall();
 		Assert.Equal("10",Setting("groupSize"));
 		KnockFiler filer = new KnockFiler();
 		filer.SettingName = "groupSize";

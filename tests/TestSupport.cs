@@ -20,7 +20,7 @@ public static class TestSupport
 		Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH",Path.Combine(Path.GetTempPath(),"knock-tests-"+Guid.NewGuid()));
 	}
 
-	/// <summary>A new install folder holding Data/ (template.mdb, knockitV2.mdb) and Messages/; returns the data path.</summary>
+	/// <summary>A new install folder holding Data/ (template.mdb, knockitV2.mdb, the XML settings) and Messages/; returns the data path.</summary>
 	public static string NewInstall()
 	{
 		string install = Path.Combine(Path.GetTempPath(),"knock-"+Guid.NewGuid().ToString("N"));
@@ -31,23 +31,22 @@ public static class TestSupport
 		string sql = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"template.sql"));
 		Execute(data+"template.mdb",sql);
 		File.Copy(data+"template.mdb",data+"knockitV2.mdb");
+		foreach(string name in new string[]{"myXMLSettings.xsd","myXMLSettings.xml"})
+		{
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,name),data+name);
+		}
 		RegistryKey key = Registry.LocalMachine.CreateSubKey("Software\\Caldenor Networks\\myDataPath");
 		key.SetValue("DataPath",data);
 		key.Close();
 		return data;
 	}
 
-	public static void Execute(string file, string sql, params object[] values)
+	public static void Execute(string file, string sql)
 	{
 		using(SqliteConnection connection = new SqliteConnection("Data Source="+file))
 		{
 			connection.Open();
-			SqliteCommand command = new SqliteCommand(sql,connection);
-			for(int i=0;i<values.Length;i++)
-			{
-				command.Parameters.Add(new SqliteParameter("@p"+i,values[i]));
-			}
-			command.ExecuteNonQuery();
+			new SqliteCommand(sql,connection).ExecuteNonQuery();
 		}
 	}
 
