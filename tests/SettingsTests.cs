@@ -53,7 +53,7 @@ public class SettingsTests
 	}
 
 	[Fact]
-	public void SaveWritesBothStoresTellsListenersAndReportsNoChanges()
+	public void EverySaveWritesBothStoresAndTellsListeners()
 	{
 		string data = TestSupport.NewInstall();
 		List<string> messages = new List<string>();
@@ -65,10 +65,12 @@ public class SettingsTests
 			Get<NumericUpDown>(form,"spamThresholdUD").Value = 750;
 			Get<Button>(form,"saveButton").PerformClick();
 			Assert.Equal(new string[]{"1,,0"},events.ToArray());
-			Assert.Empty(messages);
+			KnockFiler filer = new KnockFiler();
+			filer.SettingName = "spamThreshold";
+			filer.setSettingValue("0.5");
 			Get<Button>(form,"saveButton").PerformClick();
-			Assert.Equal(new string[]{"There were no changes"},messages.ToArray());
-			Assert.Single(events);
+			Assert.Equal(new string[]{"1,,0","1,,0"},events.ToArray());
+			Assert.Empty(messages);
 			form.Close();
 			form.Dispose();
 		}

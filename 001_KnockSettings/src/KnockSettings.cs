@@ -186,15 +186,6 @@ namespace KnockSettings
                 mySettingsDataSet1.Tables["settings"].Rows[myCount]["smtpPort"] = smtpPortUD.Value;
                 mySettingsDataSet1.Tables["settings"].Rows[myCount]["secretCodedays"] = secretDaysUD.Value;
                 mySettingsDataSet1.Tables["settings"].Rows[myCount]["subjectText"] = responseSubjectText.Text.Trim();
-                // Writing a value equal to the stored one still marks the row modified, so a row
-                // whose values all match the stored ones is set back to unchanged.
-                bool myRowChanged = false;
-                foreach (DataColumn myCol in mySettingsDataSet1.Tables["settings"].Columns) {
-                    if (!mySettingsDataSet1.Tables["settings"].Rows[myCount][myCol, DataRowVersion.Original].Equals(mySettingsDataSet1.Tables["settings"].Rows[myCount][myCol]))
-                        myRowChanged = true;
-                }
-                if (!myRowChanged)
-                    mySettingsDataSet1.Tables["settings"].Rows[myCount].RejectChanges();
 
 
                 // GetChanges returns null when no row was modified. The method then reports no
