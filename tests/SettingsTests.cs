@@ -79,9 +79,9 @@ public class SettingsTests
 	}
 
 	[Fact]
-	public void ResetShowsTheStoredValuesAgain()
+	public void ResetShowsTheStoredValuesAgainAndSaysWhatItCouldNotLoad()
 	{
-		TestSupport.NewInstall();
+		string data = TestSupport.NewInstall();
 		List<string> messages = new List<string>();
 		using(Timer closer = TestSupport.CloseMessageBoxes(messages))
 		{
@@ -92,10 +92,21 @@ public class SettingsTests
 			Assert.Equal("none",Get<TextBox>(form,"popTextBox").Text);
 			Assert.Equal("192.0.2.53",Get<TextBox>(form,"dnsServer1Box").Text);
 			Assert.False(Get<bool>(form,"hasChanges"));
+			Assert.Empty(messages);
+			// A file setting that its box can't hold.
+			KnockFiler filer = new KnockFiler();
+			filer.SettingName = "pTokenLimit";
+			filer.setSettingValue("5000");
+			Get<Button>(form,"resetButton").PerformClick();
+			Assert.StartsWith("Error loading the settings file",Assert.Single(messages));
+			// A settings row that can't be read.
+			TestSupport.Execute(data+"knockitV2.mdb","UPDATE settings SET subjectText=NULL");
+			Get<Button>(form,"resetButton").PerformClick();
+			Assert.Equal(2,messages.Count);
+			Assert.StartsWith("Error loading settings",messages[1]);
 			form.Close();
 			form.Dispose();
 		}
-		Assert.Empty(messages);
 	}
 
 	[Fact]
@@ -125,6 +136,26 @@ public class SettingsTests
 		Assert.Equal(new string[]{"Save Changes"},messages.ToArray());
 		Assert.Equal(new string[]{"0,,1"},events.ToArray());
 		Assert.Equal("saved.example",TestSupport.Query(data+"knockitV2.mdb","SELECT popServer FROM settings WHERE ID=1")[0][0]);
+		// A save that can't reach the database says so, and Exit and Close leave the window open.
+		messages.Clear();
+		events.Clear();
+		using(Timer closer = TestSupport.CloseMessageBoxes(messages,DialogResult.Yes))
+		{
+			SettingsForm form = Open(events);
+			Get<TextBox>(form,"popTextBox").Text = "kept.example";
+			File.Move(data+"knockitV2.mdb",data+"away.mdb");
+			Get<Button>(form,"exitButton").PerformClick();
+			form.Close();
+			Assert.False(form.IsDisposed);
+			File.Move(data+"away.mdb",data+"knockitV2.mdb");
+			Get<Button>(form,"exitButton").PerformClick();
+			Assert.True(form.IsDisposed);
+		}
+		Assert.Equal(5,messages.Count);
+		Assert.StartsWith("Error saving settings",messages[1]);
+		Assert.StartsWith("Error saving settings",messages[3]);
+		Assert.Equal(new string[]{"1,,0","0,,1"},events.ToArray());
+		Assert.Equal("kept.example",TestSupport.Query(data+"knockitV2.mdb","SELECT popServer FROM settings WHERE ID=1")[0][0]);
 	}
 
 	[Fact]
@@ -206,7 +237,7 @@ public class SettingsTests
 	[Fact]
 	public void KnockFilerReadsWritesAndCreatesSettings()
 	{
-		TestSupport.NewInstall();
+		string data = TestSupport.NewInstall();
 		Assert.Equal("10",Setting("groupSize"));
 		KnockFiler filer = new KnockFiler();
 		filer.SettingName = "groupSize";
@@ -217,6 +248,17 @@ public class SettingsTests
 		Assert.Equal("9",filer.SettingValue);
 		Assert.Equal("4",Setting("otherSetting"));
 		Assert.Equal("9",Setting("newSetting"));
+		// Another settings file is read and written in place of the default one.
+		File.Copy(data+"myXMLSettings.xml",data+"other.xml");
+		KnockFiler other = new KnockFiler();
+		other.SettingsFileName = "other.xml";
+		other.SettingName = "groupSize";
+		other.setSettingValue("20");
+		Assert.Equal("12",Setting("groupSize"));
+		Assert.Equal("20",other.SettingValue);
+		other.SettingName = "thirdSetting";
+		Assert.Equal("4",other.SettingValue);
+		Assert.DoesNotContain("thirdSetting",File.ReadAllText(data+"myXMLSettings.xml"));
 	}
 
 	[Fact]

@@ -60,23 +60,37 @@ namespace KnockSettings
 			{
 				DataSet ds = new DataSet();
 				FileStream fs1 = new FileStream(myDataPath + settingsSchema,FileMode.Open, FileAccess.Read, FileShare.Read); 
-				ds.ReadXmlSchema(XmlReader.Create(fs1, safeReaderSettings));
-				fs1.Close();
+				try
+				{
+					ds.ReadXmlSchema(XmlReader.Create(fs1, safeReaderSettings));
+				}
+				finally
+				{
+					fs1.Close();
+				}
 			
 				FileStream fs = new FileStream(myDataPath + settingsFileName,FileMode.Open, FileAccess.Read, FileShare.ReadWrite); 
-				ds.ReadXml(XmlReader.Create(fs, safeReaderSettings));
-				fs.Close();
+				try
+				{
+					ds.ReadXml(XmlReader.Create(fs, safeReaderSettings));
+				}
+				finally
+				{
+					fs.Close();
+				}
 
 
 				// Find relies on the schema making the setting name the primary key; an unknown
 				// name gives null here and throws.
 				ds.Tables["setting"].Rows.Find(settingName)["value"] = myValue;
-				// Always writes to this fixed name, even when SettingsFileName points elsewhere.
-				string fullName = myDataPath + "myXMLSettings.xml";
+				string fullName = myDataPath + settingsFileName;
 
-				FileStream f = new FileStream(fullName, System.IO.FileMode.Create);
+				// The file is written whole once the data set is, so a failed write leaves it as it was.
+				MemoryStream f = new MemoryStream();
 				System.Xml.XmlTextWriter w = new System.Xml.XmlTextWriter(f, Encoding.Unicode);
 				ds.WriteXml(w);
+				w.Flush();
+				File.WriteAllBytes(fullName, f.ToArray());
 				w.Close();	
 			}
 
@@ -107,10 +121,12 @@ namespace KnockSettings
 				dr["name"]= settingName;
 				dr["value"]= newValue;
 				ds.Tables["setting"].Rows.Add(dr);
-				string fullName = myDataPath + "myXMLSettings.xml";
-				FileStream f = new FileStream(fullName, System.IO.FileMode.Create);
+				string fullName = myDataPath + settingsFileName;
+				MemoryStream f = new MemoryStream();
 				XmlTextWriter w = new XmlTextWriter(f, Encoding.Unicode);
 				ds.WriteXml(w);
+				w.Flush();
+				File.WriteAllBytes(fullName, f.ToArray());
 				w.Close();
 				f.Close();
 
@@ -118,6 +134,8 @@ namespace KnockSettings
 			catch (Exception e)
 			{
 				MessageBox.Show("148 Error Creating Configuration Setting,\r\nError = " + e.Message);
+				// Nothing was saved to read back, so the caller gets the value it was to be created with.
+				return newValue;
 			}
 
 			// Reads the file back, so the caller sees what was saved rather than what was built in
@@ -131,14 +149,26 @@ namespace KnockSettings
 			DataSet ds = new DataSet();
 			// This read is outside the try, so a missing schema file throws to the caller.
 			FileStream fs1 = new FileStream(myDataPath + settingsSchema,FileMode.Open, FileAccess.Read, FileShare.Read);
-			ds.ReadXmlSchema(XmlReader.Create(fs1, safeReaderSettings));
-			fs1.Close();
+			try
+			{
+				ds.ReadXmlSchema(XmlReader.Create(fs1, safeReaderSettings));
+			}
+			finally
+			{
+				fs1.Close();
+			}
 
 			try
 			{
 				FileStream fs = new FileStream(myDataPath + settingsFileName,FileMode.Open, FileAccess.Read, FileShare.ReadWrite); 
-				ds.ReadXml(XmlReader.Create(fs, safeReaderSettings));
-				fs.Close();
+				try
+				{
+					ds.ReadXml(XmlReader.Create(fs, safeReaderSettings));
+				}
+				finally
+				{
+					fs.Close();
+				}
 
 				//get the required setting
 				DataRow settingRow = ds.Tables["setting"].Rows.Find(settingName);
@@ -158,6 +188,8 @@ namespace KnockSettings
 			{
 
 				MessageBox.Show("error = " + e.Message);
+				// The setting could not be read, so the caller gets the value it gave rather than an earlier setting's.
+				settingValue = newValue;
 			}
 
 			return settingValue;

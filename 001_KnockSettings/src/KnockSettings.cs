@@ -225,10 +225,12 @@ namespace KnockSettings
                 }
 
             }
-            catch {
+            catch (Exception ex) {
                 // Any failure during the copy or update discards every pending edit in the
-                // dataset. The form controls keep what the user typed.
+                // dataset and is shown. The form controls keep what the user typed, and
+                // hasChanges stays set.
                 mySettingsDataSet1.RejectChanges();
+                MessageBox.Show("Error saving settings, error = " + ex.Message);
             }
             finally {
                 // This runs on every path, including the early return. It is called after an
@@ -243,11 +245,14 @@ namespace KnockSettings
         {
             if (hasChanges)
             {
-                // Yes runs saveButton_Click in full. The flag is cleared afterwards either way, so
-                // Closing only asks again for subject or secret changes.
+                // Yes runs saveButton_Click in full, and a save that failed keeps the window open.
+                // Otherwise the flag is cleared afterwards, so Closing only asks again for subject
+                // or secret changes.
                 DialogResult dr = MessageBox.Show("Save Changes", "Confirm", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 				if (dr == DialogResult.Yes){
 					saveButton.PerformClick();
+					if (hasChanges)
+						return;
 				}
             }
             hasChanges = false;
@@ -270,8 +275,8 @@ namespace KnockSettings
                 smtpTextBox.Text = mySettingsDataSet1.Tables["settings"].Rows[myCount]["smtpServer"].ToString();
                 emailTextBox.Text = mySettingsDataSet1.Tables["settings"].Rows[myCount]["emailAddress"].ToString();
                // These direct casts throw on DBNull or on a column of another type. The outer
-               // catch then leaves every control after that point unchanged and silently skips the
-               // file settings.
+               // catch then leaves every control after that point unchanged, skips the file
+               // settings and shows the error.
                sendUserResponseCheck.Checked = (bool)mySettingsDataSet1.Tables["settings"].Rows[myCount]["sendEmailRecievedMessage"];
                sendKnockResponseCheck.Checked = (bool)mySettingsDataSet1.Tables["settings"].Rows[myCount]["sendKnockItTagLine"];
 				secretCheck.Checked = (bool)mySettingsDataSet1.Tables["settings"].Rows[myCount]["allowCodedSubject"];
@@ -323,7 +328,7 @@ namespace KnockSettings
 
                 myFiler.SettingName = "pTokenLimit";
                 // A value outside the control's Minimum or Maximum makes the Value setter throw.
-                // The inner catch then stops loading every setting after it.
+                // The inner catch then shows the error and stops loading every setting after it.
                 pTokenLimitUD.Value = Convert.ToDecimal(myFiler.SettingValue);
 
                 myFiler.SettingValue = quickDisplayTimeUD.Value.ToString();
@@ -433,7 +438,8 @@ namespace KnockSettings
                // here to show the form as unedited.
                hasChanges = false;
                 }
-                catch {
+                catch (Exception ex) {
+                    MessageBox.Show("Error loading the settings file, error = " + ex.Message);
                 }
                 finally {
                     myFiler = null;
@@ -443,7 +449,9 @@ namespace KnockSettings
                 hasChanges = false;
 
 			}
-            catch {
+            catch (Exception ex) {
+                myConnection.Close();
+                MessageBox.Show("Error loading settings, error = " + ex.Message);
             }
 
         }
@@ -554,6 +562,11 @@ namespace KnockSettings
                     if (hasChanges) {
                         saveAllXMLSettings();
                         saveAllDataBaseSettings();
+                        // A save that failed keeps the window open with the edits.
+                        if (hasChanges) {
+                            e.Cancel = true;
+                            return;
+                        }
                     }
                     if (hasSubjectChanges) {
                         saveSubjectPhrases();
