@@ -20,15 +20,7 @@ public class UtilitiesTests
 		TestSupport.Execute(live,"UPDATE settings SET popServer='  pop.example  '");
 		File.WriteAllText(data+"../Messages/Relay/mail1.eml","x");
 
-		List<string> messages = new List<string>();
-		utilities form = new utilities();
-		using(Timer closer = TestSupport.CloseMessageBoxes(messages))
-		{
-			form.Show();
-			TestSupport.Get<Button>(form,"repairButton").PerformClick();
-			form.Close();
-		}
-
+		List<string> messages = Repair();
 		Assert.Contains("Done Verifying Database you may now exit",messages);
 		Assert.True(File.Exists(data+"knockitV2-1.mdb"));
 		Assert.False(File.Exists(data+"temp.mdb"));
@@ -39,6 +31,43 @@ public class UtilitiesTests
 		Assert.Equal(new DateTime(2026,3,4),TestSupport.Query(live,"SELECT created FROM secretTable")[0][0]);
 		Assert.Equal("pop.example",TestSupport.Query(live,"SELECT popServer FROM settings WHERE ID=1")[0][0]);
 		Assert.Empty(Directory.GetFiles(data+"../Messages/Relay"));
+	}
+
+	static List<string> Repair()
+	{
+		List<string> messages = new List<string>();
+		utilities form = new utilities();
+		using(Timer closer = TestSupport.CloseMessageBoxes(messages))
+		{
+			form.Show();
+			TestSupport.Get<Button>(form,"repairButton").PerformClick();
+			form.Close();
+		}
+		return messages;
+	}
+
+	[Fact]
+	public void RepairSaysWhichTableItCouldNotWrite()
+	{
+		string data = TestSupport.NewInstall();
+		string live = data+"knockitV2.mdb";
+		TestSupport.Execute(live,"INSERT INTO addressStatus (emailAddress,emailName) VALUES ('a@b.example','Al')");
+		TestSupport.Execute(live,"INSERT INTO serversTable VALUES ('mail.example','open',1)");
+		TestSupport.Execute(live,"INSERT INTO secretTable VALUES ('word',2,30,'2026-03-04',1)");
+		TestSupport.Execute(live,"UPDATE settings SET popServer='pop.example'");
+		// The new database refuses new servers and secrets and a changed settings row.
+		TestSupport.Execute(data+"template.mdb","CREATE TRIGGER noServers BEFORE INSERT ON serversTable BEGIN SELECT RAISE(ABORT,'refused'); END; CREATE TRIGGER noSecrets BEFORE INSERT ON secretTable BEGIN SELECT RAISE(ABORT,'refused'); END; CREATE TRIGGER noSettings BEFORE UPDATE ON settings BEGIN SELECT RAISE(ABORT,'refused'); END;");
+		List<string> messages = Repair();
+		Assert.Contains(messages,m => m.StartsWith("2373 Error checking servers table") && m.Contains("refused"));
+		Assert.Contains(messages,m => m.StartsWith("2382 Error checking secrets table") && m.Contains("refused"));
+		Assert.Contains(messages,m => m.StartsWith("2390 Error checking settings table") && m.Contains("refused"));
+		// Addresses that can't be written stop the repair before the live database is replaced.
+		TestSupport.Execute(data+"template.mdb","CREATE TRIGGER noAddresses BEFORE INSERT ON addressStatus BEGIN SELECT RAISE(ABORT,'refused'); END;");
+		messages = Repair();
+		Assert.Contains(messages,m => m.StartsWith("Error saving addresses") && m.Contains("refused"));
+		Assert.Contains("Done Verifying Database you may now exit",messages);
+		Assert.False(File.Exists(data+"knockitV2-2.mdb"));
+		Assert.Equal("Al",TestSupport.Query(live,"SELECT emailName FROM addressStatus")[0][0]);
 	}
 
 	/// <summary>A backup made from the template; in the older layout its address table has no ID, returnPath or ipAddresses.</summary>
@@ -92,7 +121,8 @@ public class UtilitiesTests
 			form.Show();
 			// A repair first, so that the restore runs on commands that the adapters have built before.
 			TestSupport.Get<Button>(form,"repairButton").PerformClick();
-			// What Browse sets when a file is chosen in its dialog.
+			// What Browse sets when its dialog was cancelled once, then when a file is chosen in it.
+			TestSupport.Set(form,"cancelFlag",true);
 			TestSupport.Set(form,"myFileName",backup);
 			TestSupport.Set(form,"sourceDataBaseFile",backup);
 			TestSupport.Get<Button>(form,"restoreButton").PerformClick();
@@ -103,12 +133,13 @@ public class UtilitiesTests
 	}
 
 	[Theory]
-	[InlineData("restoreDefault")]
-	[InlineData("fixErrors")]
-	public void StartSwitchesRunFromMain(string startSwitch)
+	[InlineData("restoreDefault",false)]
+	[InlineData("fixErrors",false)]
+	[InlineData("restoreDefault",true)]
+	public void StartSwitchesRunFromMain(string startSwitch, bool olderBackup)
 	{
 		string data = LiveBeforeRestore();
-		MakeBackup(data,data+"knockitV2Bak.mdb",false);
+		MakeBackup(data,data+"knockitV2Bak.mdb",olderBackup);
 		File.WriteAllText(data+"../Messages/Retry/mail.eml","x");
 		List<string> messages = new List<string>();
 		using(Timer closer = TestSupport.CloseMessageBoxes(messages))
@@ -130,7 +161,14 @@ public class UtilitiesTests
 			TestSupport.Set(typeof(utilities),"fixErrors",false);
 		}
 		Assert.Empty(Directory.GetFiles(data+"../Messages/Retry"));
-		if(startSwitch=="restoreDefault")
+		if(olderBackup)
+		{
+			// The automatic restore can't read the older layout: it says so, and the repair still runs.
+			Assert.Contains(messages,m => m.StartsWith("There was a problem restoring your database"));
+			Assert.Equal("Kept",TestSupport.Query(data+"knockitV2.mdb","SELECT emailName FROM addressStatus")[0][0]);
+			Assert.Contains("Done Verifying Database you may now exit",messages);
+		}
+		else if(startSwitch=="restoreDefault")
 		{
 			Assert.DoesNotContain("DataBase Restore Complete",messages);
 			AssertRestored(data,messages);

@@ -157,9 +157,10 @@ namespace KnockUtilities
 					}
 				}
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
-				
+				// A failed update goes to the caller, which shows it.
+				throw;
 			}
 			finally
 			{
@@ -268,9 +269,14 @@ namespace KnockUtilities
 					}
 				}
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
-				
+				// A failed update goes to the caller, which shows it.
+				throw;
+			}
+			finally
+			{
+				myTempConnection.Close();
 			}
 		}
 
@@ -535,8 +541,9 @@ namespace KnockUtilities
 							
 									if(myDataSet.Tables["addressStatus"].Columns.Contains(myColumn.ColumnName)==false)
 									{
-										myDataSet.Tables["addressStatus"].Columns.Add(myColumn.ColumnName,myColumn.DataType);
-										myDataSet.Tables["addressStatus"].Columns[myColumn.ColumnName].DefaultValue=myColumn.DefaultValue;
+										DataColumn newColumn=new DataColumn(myColumn.ColumnName,myColumn.DataType);
+										newColumn.DefaultValue=myColumn.DefaultValue;
+										myDataSet.Tables["addressStatus"].Columns.Add(newColumn);
 									}
 								}
 							} //end if 
@@ -605,6 +612,8 @@ namespace KnockUtilities
 				}
 				catch(Exception)
 				{
+					// The catch below tells the user that the restore failed.
+					throw;
 				}
 			}
 			catch(Exception myException)

@@ -148,22 +148,23 @@ namespace KnockUtilities
 		{
 			targetDataBaseFile = "knockitV2.mdb";
 			restoreDataBaseFlag = true;
+			cancelFlag = false;
 			try
 			{
-				bool isDataBaseFile = true;
-				// The file counts as a database only if its last three characters are "mdb",
-				// compared case-insensitively.
-				if(myFileName.Substring(myFileName.Length-3).ToLower()!="mdb")
-				{
-					isDataBaseFile = false;
-				}
 				bool fileSelected = false;
 				// This loop keeps reopening the browse dialog until a valid file other than the
 				// live database is chosen. Cancelling the dialog sets cancelFlag and ends the
 				// loop.
 				while(!fileSelected && !cancelFlag)
 				{
-					if(targetDataBaseFile!=sourceDataBaseFile && sourceDataBaseFile!=myDataPath && sourceDataBaseFile!="")
+					bool isDataBaseFile = true;
+					// The file counts as a database only if its name ends in "mdb", compared
+					// case-insensitively.
+					if(!myFileName.ToLower().EndsWith("mdb"))
+					{
+						isDataBaseFile = false;
+					}
+					if(myDataPath+targetDataBaseFile!=sourceDataBaseFile && sourceDataBaseFile!=myDataPath && sourceDataBaseFile!="")
 					{
 						if(isDataBaseFile)
 						{
@@ -209,8 +210,9 @@ namespace KnockUtilities
 							{
 								if(!sourceDataSet.Tables["addressStatus"].Columns.Contains(column.ColumnName))
 								{
-									sourceDataSet.Tables["addressStatus"].Columns.Add(column.ColumnName,column.DataType);
-									sourceDataSet.Tables["addressStatus"].Columns[column.ColumnName].DefaultValue = column.DefaultValue;
+									DataColumn newColumn = new DataColumn(column.ColumnName,column.DataType);
+									newColumn.DefaultValue = column.DefaultValue;
+									sourceDataSet.Tables["addressStatus"].Columns.Add(newColumn);
 								}
 							}
 						}
@@ -274,6 +276,7 @@ namespace KnockUtilities
 					}
 					catch(Exception ex)
 					{
+						sourceConnection.Close();
 						MessageBox.Show("Error = "+ex.Message);
 					}
 				}
@@ -354,8 +357,9 @@ namespace KnockUtilities
 				{
 					if(!addressDataSet.Tables["addressStatus"].Columns.Contains(column.ColumnName))
 					{
-						addressDataSet.Tables["addressStatus"].Columns.Add(column.ColumnName,column.DataType);
-						addressDataSet.Tables["addressStatus"].Columns[column.ColumnName].DefaultValue = column.DefaultValue;
+						DataColumn newColumn = new DataColumn(column.ColumnName,column.DataType);
+						newColumn.DefaultValue = column.DefaultValue;
+						addressDataSet.Tables["addressStatus"].Columns.Add(newColumn);
 					}
 				}
 			}
@@ -460,10 +464,10 @@ namespace KnockUtilities
 									numMessagesReceived = (int)sourceRow["numMessagesReceived"];
 								else
 									numMessagesReceived = 1;
-								// status has no else branch. A null status keeps the value from
-								// the previous added row, or 300 for the first.
 								if(sourceRow["status"]!=DBNull.Value)
 									status = (int)sourceRow["status"];
+								else
+									status = 300;
 								// Dates pass through checkDate. Null dates become today.
 								if(sourceRow["firstReceivedDate"]!=DBNull.Value)
 									firstReceivedDate = checkDate((DateTime)sourceRow["firstReceivedDate"]);
@@ -563,12 +567,14 @@ namespace KnockUtilities
 						MessageBox.Show("Errors in data: "+errorString," Please Fix ",MessageBoxButtons.OK,MessageBoxIcon.Error);
 					}
 				}
-				// The result is always true. Failures surface only through message boxes or
-				// skipped rows.
+				// Column errors surface only through their message box or skipped rows.
 				checkResult = true;
 			}
-			catch(Exception)
+			catch(Exception ex)
 			{
+				// A failed update is shown, and the result tells the repair to go no further.
+				checkResult = false;
+				MessageBox.Show("Error saving addresses error = "+ex.Message);
 			}
 			finally
 			{
@@ -696,8 +702,7 @@ namespace KnockUtilities
 					errorCount++;
 				}
 			}
-			// Update is skipped when any row has errors. Other exceptions here are swallowed and
-			// leave the table unchanged.
+			// Update is skipped when any row has errors.
 			try
 			{
 				DataSet changedDataSet = tempServersDataSet.GetChanges();
@@ -736,6 +741,12 @@ namespace KnockUtilities
 			}
 			catch(Exception)
 			{
+				// A failed update goes to the caller, which shows it.
+				throw;
+			}
+			finally
+			{
+				myTempConnection.Close();
 			}
 		}
 
