@@ -85,7 +85,7 @@ namespace KnockSettings
 				ds.Tables["setting"].Rows.Find(settingName)["value"] = myValue;
 				string fullName = myDataPath + settingsFileName;
 
-				// The file is written whole once the data set is, so a failed write leaves it as it was.
+				// The data set is written to memory first, so a failure while writing it leaves the file as it was.
 				MemoryStream f = new MemoryStream();
 				System.Xml.XmlTextWriter w = new System.Xml.XmlTextWriter(f, Encoding.Unicode);
 				ds.WriteXml(w);
