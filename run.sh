@@ -12,13 +12,13 @@ INSTALL="${KNOCK_HOME:-$ROOT/install}"
 mkdir -p "$INSTALL/Data" "$INSTALL/Messages/Relay" "$INSTALL/Messages/Retry"
 INSTALL="$(cd "$INSTALL" && pwd)"
 # Building KnockSettings builds KnockUtilities too, and puts both beside each other.
-dotnet build "$ROOT/001_KnockSettings" -v q --nologo >&2
-cp "$ROOT"/001_KnockSettings/bin/Debug/net48/*.exe "$INSTALL/"
+dotnet build "$ROOT/KnockSettings" -v q --nologo >&2
+cp "$ROOT"/KnockSettings/bin/Debug/net48/*.exe "$INSTALL/"
 touch "$INSTALL/HelpFiles.chm"
 DATA="$INSTALL/Data"
-[ -f "$DATA/template.mdb" ] || sqlite3 "$DATA/template.mdb" < "$ROOT/002_KnockUtilities/template.sql"
+[ -f "$DATA/template.mdb" ] || sqlite3 "$DATA/template.mdb" < "$ROOT/KnockUtilities/template.sql"
 [ -f "$DATA/knockitV2.mdb" ] || cp "$DATA/template.mdb" "$DATA/knockitV2.mdb"
-for f in myXMLSettings.xsd myXMLSettings.xml; do [ -f "$DATA/$f" ] || cp "$ROOT/001_KnockSettings/$f" "$DATA/"; done
+for f in myXMLSettings.xsd myXMLSettings.xml; do [ -f "$DATA/$f" ] || cp "$ROOT/KnockSettings/$f" "$DATA/"; done
 export MONO_REGISTRY_PATH="$INSTALL/registry"
 KEY="$MONO_REGISTRY_PATH/LocalMachine/software/caldenor networks/mydatapath"
 mkdir -p "$KEY"
