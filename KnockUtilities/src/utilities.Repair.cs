@@ -107,7 +107,7 @@ namespace KnockUtilities
 							secretRow["select"]=(bool) myRow["select"];
 						}
 					}
-					catch(Exception myException)
+					catch(Exception)
 					{
 						//yeah yeah gotta catch them all
 						errorCount++;
@@ -673,7 +673,7 @@ namespace KnockUtilities
 				}
 
 			}
-			catch(Exception ee){}
+			catch(Exception){}
 			try
 			{
 
@@ -684,7 +684,7 @@ namespace KnockUtilities
 					myFile.Delete();
 				}
 			}
-			catch(Exception ee){}
+			catch(Exception){}
 
 		}
 
