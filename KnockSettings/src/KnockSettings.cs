@@ -168,8 +168,8 @@ namespace KnockSettings
                 // empty the index is -1, the row lookup throws, and the catch below rejects all
                 // pending edits.
                 int myCount = mySettingsDataSet1.Tables["settings"].Rows.Count - 1;
-                mySettingsDataSet1.Tables["settings"].Rows[myCount]["userName"] = userNameTextBox.Text.ToString();
-                mySettingsDataSet1.Tables["settings"].Rows[myCount]["password"] = passwordTextBox.Text.ToString();
+                mySettingsDataSet1.Tables["settings"].Rows[myCount]["userName"] = userNameTextBox.Text;
+                mySettingsDataSet1.Tables["settings"].Rows[myCount]["password"] = passwordTextBox.Text;
                 mySettingsDataSet1.Tables["settings"].Rows[myCount]["popServer"] = popTextBox.Text;
                 mySettingsDataSet1.Tables["settings"].Rows[myCount]["smtpServer"] = smtpTextBox.Text;
                 mySettingsDataSet1.Tables["settings"].Rows[myCount]["emailAddress"] = emailTextBox.Text;
@@ -480,7 +480,6 @@ namespace KnockSettings
         private void KnockSettings_Load(object sender, System.EventArgs e)
         {
             try {
-                int myCount = mySettingsDataSet1.Tables["settings"].Rows.Count;
                 // The window is given a fixed size before the settings are loaded.
                 this.Height = 520;
                 this.Width = 474;
@@ -546,7 +545,6 @@ namespace KnockSettings
 		}
 
 		public void SendSavedEvent(int command, string message, int status){ 
-			KnockMainEventArgs myArgs = new KnockMainEventArgs(command, message, status);
 			OnSavedEvent(new KnockMainEventArgs( command,  message,  status));
 		}
 
@@ -643,7 +641,6 @@ namespace KnockSettings
 		{
 			AboutBox myAbout = new AboutBox();
 			myAbout.ShowDialog(this);
-			DialogResult myResult = myAbout.DialogResult;
 		}
 
 		private void enterRegistrationKey(object sender, System.EventArgs e)
@@ -765,7 +762,6 @@ namespace KnockSettings
         {
             KnockRegistration myReg = new KnockRegistration();
             myReg.ShowDialog(this);
-            DialogResult myResult = myReg.DialogResult;
         }
 
         private void invisibleRadio_CheckedChanged(object sender, System.EventArgs e) {

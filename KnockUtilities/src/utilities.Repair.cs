@@ -471,7 +471,6 @@ namespace KnockUtilities
 			label1.Hide();
 			this.Refresh();
 			autoRestoreFlag=true;
-			FileInfo myTestFile=new FileInfo(sourceDataBaseFile);
 			try
 			{
 
@@ -497,7 +496,6 @@ namespace KnockUtilities
 						if(validFile)
 						{
 							Cursor.Current=Cursors.WaitCursor;
-							myStatus=null;
 							myStatus = new StatusForm();
 							myStatus.Show();
 							myStatus.Message="Restoring Addresses";

@@ -16,13 +16,12 @@ namespace KnockUtilities
 		{
 			// Only the first argument is read. Any value other than the two known switches is
 			// ignored and the tool starts normally.
-			bool restoreSwitch = false;	
 			if(args.Length>0)
 			{
 				switch(args[0])
 				{
 					case "restoreDefault":
-						restoreSwitch = true;
+						restoreDefault = true;
 						break;
 					case "fixErrors":
 						fixErrors = true;
@@ -31,8 +30,6 @@ namespace KnockUtilities
 						break;
 				}
 			}
-            restoreDefault = restoreSwitch;
-
 			Application.Run(new utilities());
 
 		}
