@@ -69,7 +69,7 @@ namespace KnockSettings
 			emailTextBox = newTextBox(page,"Email address:",10,new EventHandler(emailTextBox_TextChanged));
 			popTextBox = newTextBox(page,"POP3 server:",36,new EventHandler(popTextBox_TextChanged));
 			smtpTextBox = newTextBox(page,"SMTP server:",62,new EventHandler(smtpTextBox_TextChanged));
-			popPortUD = newUpDown(page,"POP3 port:",10,90,1,65535,new EventHandler(popPortUD_ValueChanged_1));
+			popPortUD = newUpDown(page,"POP3 port:",10,90,1,65535,new EventHandler(popPortUD_ValueChanged));
 			smtpPortUD = newUpDown(page,"SMTP port:",226,90,1,65535,new EventHandler(smtpPortUD_ValueChanged));
 			loginRequired = newCheck(page,"SMTP server requires a login",10,124,new EventHandler(loginRequired_CheckedChanged));
 			loginDefault = newButton(page,"&No Login",336,122,new EventHandler(loginDefault_Click));
@@ -148,8 +148,8 @@ namespace KnockSettings
 					new MenuItem("&Help",new EventHandler(helpMenuItem_Click)),
 					new MenuItem("&Register",new EventHandler(register_Click)),
 					new MenuItem("Enter Registration &Key",new EventHandler(enterRegistrationKey)),
-					new MenuItem("&Web Site",new EventHandler(menuItem6_Click)),
-					new MenuItem("&About",new EventHandler(menuItem8_Click))})});
+					new MenuItem("&Web Site",new EventHandler(webSiteMenuItem_Click)),
+					new MenuItem("&About",new EventHandler(aboutMenuItem_Click))})});
 
 			Text = "Knock Settings";
 			Size = new Size(474,520);

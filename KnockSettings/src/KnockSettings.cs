@@ -627,7 +627,7 @@ namespace KnockSettings
 			}
 		}
 
-		private void menuItem6_Click(object sender, System.EventArgs e)
+		private void webSiteMenuItem_Click(object sender, System.EventArgs e)
 		{
 			try	{
                 string url = "http://www.vendor-site.example/";
@@ -637,7 +637,7 @@ namespace KnockSettings
 			}
 		}
 
-		private void menuItem8_Click(object sender, System.EventArgs e)
+		private void aboutMenuItem_Click(object sender, System.EventArgs e)
 		{
 			AboutBox myAbout = new AboutBox();
 			myAbout.ShowDialog(this);
@@ -954,7 +954,7 @@ namespace KnockSettings
             hasChanges = true;
         }
 
-        private void popPortUD_ValueChanged_1(object sender, System.EventArgs e)
+        private void popPortUD_ValueChanged(object sender, System.EventArgs e)
         {
             hasChanges = true;
         }
