@@ -10,7 +10,7 @@ namespace KnockUtilities
 	{
 		private TextBox statusBox;
 		private Label fileNameLabel;
-		private Label label1;
+		private Label browseLabel;
 		private Button browseButton;
 		private Button restoreButton;
 		private Button repairButton;
@@ -75,9 +75,9 @@ namespace KnockUtilities
 			statusBox.ScrollBars = ScrollBars.Vertical;
 			statusBox.ReadOnly = true;
 			statusBox.SetBounds(12,12,416,150);
-			label1 = new Label();
-			label1.Text = "Browse for a backup database to restore from";
-			label1.SetBounds(12,172,416,20);
+			browseLabel = new Label();
+			browseLabel.Text = "Browse for a backup database to restore from";
+			browseLabel.SetBounds(12,172,416,20);
 			fileNameLabel = new Label();
 			fileNameLabel.SetBounds(12,172,416,20);
 			fileNameLabel.Visible = false;
@@ -95,8 +95,8 @@ namespace KnockUtilities
 			MaximizeBox = false;
 			StartPosition = FormStartPosition.CenterScreen;
 			Menu = mainMenu;
-			Controls.AddRange(new Control[]{statusBox,label1,fileNameLabel,browseButton,restoreButton,repairButton,checkFileNameButton,exitButton});
-			Load += new EventHandler(utilities_Load_1);
+			Controls.AddRange(new Control[]{statusBox,browseLabel,fileNameLabel,browseButton,restoreButton,repairButton,checkFileNameButton,exitButton});
+			Load += new EventHandler(utilities_Load);
 			Shown += new EventHandler(utilities_Shown);
 		}
 

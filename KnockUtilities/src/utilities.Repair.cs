@@ -48,17 +48,17 @@ namespace KnockUtilities
 
 			myTempSecretsDataSet myTempDataSet=new myTempSecretsDataSet();
 			myTempConnection.Open();
-			int myInt;
+			int recordCount;
 			// When fixing, the copy goes into the temp file through the temp adapter; when
 			// restoring, it goes through the main adapter. The same flag picks the adapter again
 			// for Update, so both choices must agree.
 			if(restoreDataBaseFlag==false)
 			{
-				myInt=myTempSecretsAdapter.Fill(myTempDataSet);
+				recordCount=myTempSecretsAdapter.Fill(myTempDataSet);
 			}
 			else
 			{
-				myInt=mySecretsAdapter.Fill(myTempDataSet);
+				recordCount=mySecretsAdapter.Fill(myTempDataSet);
 			}
 			myTempConnection.Close();
 			int currentCheck=0;
@@ -67,7 +67,7 @@ namespace KnockUtilities
 			// Table lookup by name ignores case when only one table matches, so the "secretTable"
 			// that autoRestore adds is found here as "SecretTable".
 			IEnumerator myEnum=myDataSet.Tables["SecretTable"].Rows.GetEnumerator();
-			myInt=0;
+			recordCount=0;
 			while(myEnum.MoveNext()==true)
 			{
 				currentCheck++;
@@ -133,21 +133,21 @@ namespace KnockUtilities
 						myTempConnection.Open();
 						if(restoreDataBaseFlag==false)
 						{
-							myInt=myTempSecretsAdapter.Update(myChangesSet,"SecretTable");
+							recordCount=myTempSecretsAdapter.Update(myChangesSet,"SecretTable");
 						}
 						else
 						{
-							myInt=mySecretsAdapter.Update(myChangesSet,"SecretTable");
+							recordCount=mySecretsAdapter.Update(myChangesSet,"SecretTable");
 						}
 						myTempConnection.Close();
-						myInt=0;
+						recordCount=0;
 					}
 					else
 					{
 						string myErrString="";
 						foreach(DataRow myRow in myErrors)
 						{
-							myInt++;
+							recordCount++;
 							foreach(DataColumn myColumn in myRow.GetColumnsInError())
 							{
 								myErrString+= myRow.GetColumnError(myColumn) + "\n";
@@ -185,14 +185,14 @@ namespace KnockUtilities
 			//Set up target table adapter and fill table
 
 			myTempConnection.Open();
-			int myInt;
+			int recordCount;
 			if(restoreDataBaseFlag==false)
 			{
-				myInt=myTempSettingsAdapter.Fill(myTempSettingsDataSet1);
+				recordCount=myTempSettingsAdapter.Fill(myTempSettingsDataSet1);
 			}
 			else
 			{
-				myInt=mySettingsAdapter.Fill(myTempSettingsDataSet1);
+				recordCount=mySettingsAdapter.Fill(myTempSettingsDataSet1);
 			}
 			myTempConnection.Close();
 			DataRow myRow=myDataSet.Tables["settings"].Rows.Find(1);
@@ -243,22 +243,22 @@ namespace KnockUtilities
 						myTempConnection.Open();
 						if(restoreDataBaseFlag==false)
 						{
-							myInt=myTempSettingsAdapter.Update(myChangesSet,"Settings");
+							recordCount=myTempSettingsAdapter.Update(myChangesSet,"Settings");
 						}
 						else
 						{
-							myInt=mySettingsAdapter.Update(myChangesSet,"Settings");
+							recordCount=mySettingsAdapter.Update(myChangesSet,"Settings");
 						}
 
 						myTempConnection.Close();
-						myInt=0;
+						recordCount=0;
 					}
 					else
 					{
 						string myErrString="";
 						foreach(DataRow myRow2 in myErrors)
 						{
-							myInt++;
+							recordCount++;
 							foreach(DataColumn myColumn in myRow2.GetColumnsInError())
 							{
 								myErrString+= myRow2.GetColumnError(myColumn) + "\n";
@@ -468,7 +468,7 @@ namespace KnockUtilities
 			sourceDataBaseFile=myDataPath + "knockitV2Bak.mdb";
 			fileNameLabel.Text="File: " +  sourceDataBaseFile;
 			fileNameLabel.Visible=true;
-			label1.Hide();
+			browseLabel.Hide();
 			this.Refresh();
 			autoRestoreFlag=true;
 			try
@@ -503,7 +503,7 @@ namespace KnockUtilities
 							myStatus.RestoreBarMax=restoreBarMax;
 							myStatus.RestoreBarMin=restoreBarMin;
 							myStatus.Refresh();
-							string myString="";
+							string selectString="";
 					
 							// One connection serves every read. It is opened and closed around
 							// each Fill, so the backup file is not held open between steps.
@@ -515,10 +515,10 @@ namespace KnockUtilities
 								" Locking Mode=1;Jet OLEDB:Global Partial Bulk Ops=2;Jet OLEDB:Global Bulk Transactions=1;Jet OLEDB:New "+
 								"Database Password=\"\";Jet OLEDB:Create System Database=False;Jet OLEDB:Encrypt Database=False;Jet OLEDB:"+
 								"Don\'t Copy Locale on Compact=True;Jet OLEDB:Compact Without Replica Repair=False;Jet OLEDB:SFP=False";
-							myString=@"SELECT emailAddress, emailName, firstReceivedDate, ID, ipAddresses, knockDelete, lastReceivedDate, lastServer, name, numMessagesReceived, returnPath, server, status, subject FROM addressStatus";
+							selectString=@"SELECT emailAddress, emailName, firstReceivedDate, ID, ipAddresses, knockDelete, lastReceivedDate, lastServer, name, numMessagesReceived, returnPath, server, status, subject FROM addressStatus";
 							DataSet myDataSet = new DataSet();
 							myDataSet.Tables.Add("addressStatus");
-							OleDbCommand myRestoreCommand= new OleDbCommand(myString, myRestoreConnection);
+							OleDbCommand myRestoreCommand= new OleDbCommand(selectString, myRestoreConnection);
 							OleDbDataAdapter myRestoreAdapter=new OleDbDataAdapter(myRestoreCommand);
 						
 							//Get the new address table and fill it
@@ -551,9 +551,9 @@ namespace KnockUtilities
 							myStatus.RestoreBarCurrent=65;
 							//Now Repair Servers Table
 							myDataSet=new DataSet();
-							myString=@"SELECT * FROM serversTable";
+							selectString=@"SELECT * FROM serversTable";
 							myDataSet.Tables.Add("serversTable");
-							myRestoreCommand= new OleDbCommand(myString, myRestoreConnection);
+							myRestoreCommand= new OleDbCommand(selectString, myRestoreConnection);
 							myRestoreAdapter=new OleDbDataAdapter(myRestoreCommand);
 							myRestoreConnection.Open();
 							myRestoreAdapter.Fill(myDataSet,"serversTable");
@@ -564,9 +564,9 @@ namespace KnockUtilities
 							myStatus.RestoreBarCurrent=85;
 							myStatus.Refresh();
 							myDataSet=new DataSet();
-							myString=@"SELECT * FROM secretTable";
+							selectString=@"SELECT * FROM secretTable";
 							myDataSet.Tables.Add("secretTable");
-							myRestoreCommand= new OleDbCommand(myString,myRestoreConnection);
+							myRestoreCommand= new OleDbCommand(selectString,myRestoreConnection);
 							myRestoreAdapter=new OleDbDataAdapter(myRestoreCommand);
 							myRestoreConnection.Open();
 							myRestoreAdapter.Fill(myDataSet,"secretTable");
@@ -580,9 +580,9 @@ namespace KnockUtilities
 							// row 1 with Rows.Find, which needs a primary key that a plain Fill
 							// into an untyped DataSet does not set.
 							mySettingsDataSet mySettingsData=new mySettingsDataSet();
-							myString=@"SELECT * FROM settings";
+							selectString=@"SELECT * FROM settings";
 					
-							myRestoreCommand= new OleDbCommand(myString,myRestoreConnection);
+							myRestoreCommand= new OleDbCommand(selectString,myRestoreConnection);
 							myRestoreAdapter=new OleDbDataAdapter(myRestoreCommand);
 							myRestoreConnection.Open();
 							myRestoreAdapter.Fill(mySettingsData,"settings");
@@ -686,7 +686,7 @@ namespace KnockUtilities
 
 		}
 
-		private void utilities_Load_1(object sender, System.EventArgs e)
+		private void utilities_Load(object sender, System.EventArgs e)
 		{
 			browseButton.Select();
 		}

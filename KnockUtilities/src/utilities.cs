@@ -307,7 +307,7 @@ namespace KnockUtilities
 				myFileName = openDialog.FileName;
 				sourceDataBaseFile = myFileName;
 				fileNameLabel.Text = "File: "+myFileName;
-				label1.Hide();
+				browseLabel.Hide();
 				fileNameLabel.Visible = true;
 				return;
 			}
