@@ -118,6 +118,7 @@ namespace KnockUtilities
 					MessageBox.Show(myMessage.Message);
 				}
 			}
+			// A failed update goes to the caller, which shows it.
 			try
 			{
 				// GetChanges returns null when no row was added or changed, and then nothing is
@@ -156,11 +157,6 @@ namespace KnockUtilities
 						MessageBox.Show("Errors in data: " + myErrString," Please Fix ",MessageBoxButtons.OK,MessageBoxIcon.Error);
 					}
 				}
-			}
-			catch(Exception)
-			{
-				// A failed update goes to the caller, which shows it.
-				throw;
 			}
 			finally
 			{
@@ -231,6 +227,7 @@ namespace KnockUtilities
 				MessageBox.Show("Major error in your database");
 			}
 	
+			// A failed update goes to the caller, which shows it.
 			try
 			{
 				DataSet myChangesSet=myTempSettingsDataSet1.GetChanges();
@@ -268,11 +265,6 @@ namespace KnockUtilities
 
 					}
 				}
-			}
-			catch(Exception)
-			{
-				// A failed update goes to the caller, which shows it.
-				throw;
 			}
 			finally
 			{

@@ -699,7 +699,8 @@ namespace KnockUtilities
 					errorCount++;
 				}
 			}
-			// Update is skipped when any row has errors.
+			// Update is skipped when any row has errors. A failed update goes to the caller, which
+			// shows it.
 			try
 			{
 				DataSet changedDataSet = tempServersDataSet.GetChanges();
@@ -735,11 +736,6 @@ namespace KnockUtilities
 						MessageBox.Show("Errors in data: "+errorString," Please Fix ",MessageBoxButtons.OK,MessageBoxIcon.Error);
 					}
 				}
-			}
-			catch(Exception)
-			{
-				// A failed update goes to the caller, which shows it.
-				throw;
 			}
 			finally
 			{
